@@ -62,7 +62,7 @@ namespace RoR2
     {
         private readonly Dictionary<string, string> strings = new Dictionary<string, string>();
 
-        // The game's own strings are none here: its body only runs the hooks
+        // Runs through the hooks; its own body would load the game's strings, which are not here
         public void LoadStrings() => HookEndpointManager.Run(typeof(Language).GetMethod(nameof(LoadStrings)), language => { }, this);
 
         public void SetStringByToken(string token, string localizedString) => strings[token] = localizedString;
